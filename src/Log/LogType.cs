@@ -1,0 +1,10 @@
+namespace RecordServer.Log
+{
+	public enum LogType
+	{
+		INFO,
+		DEBUG,
+		WARN,
+		ERROR
+	}
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace RecordServer.NamedPipes
+{
+	[StructLayout(LayoutKind.Sequential)]
+	public struct SECURITY_DESCRIPTOR
+	{
+		private byte Revision;
+
+		private byte Sbz1;
+
+		private ushort Control;
+
+		private IntPtr Owner;
+
+		private IntPtr Group;
+
+		private IntPtr Sacl;
+
+		private IntPtr Dacl;
+	}
+}

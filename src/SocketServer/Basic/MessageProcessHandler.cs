@@ -1,0 +1,6 @@
+using System;
+
+namespace RecordServer.SocketServer.Basic
+{
+	public delegate void MessageProcessHandler(ArraySegment<byte> buffer, int readlength);
+}
