@@ -1,0 +1,7 @@
+namespace RecordServer.NamedPipes.InterProcessComm
+{
+    public interface IChannelManager
+    {
+        void Initialize();
+    }
+}

@@ -1,0 +1,6 @@
+namespace RecordServer.SocketServer.Basic
+{
+	public interface IMessage
+	{
+	}
+}
