@@ -31,7 +31,7 @@ namespace RecordServer.NamedPipes.CommPipe
         {
             while (true)
             {
-                using (NamedPipeServerStream pipe = new NamedPipeServerStream(_pipeName, PipeDirection.In))
+                using (NamedPipeServerStream pipe = new NamedPipeServerStream(_pipeName, PipeDirection.InOut))
                 {
                     try
                     {
