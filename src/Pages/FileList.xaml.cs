@@ -170,6 +170,7 @@ namespace RecordServer.Pages
             // Unchecking select-all first fires UnCheckAll on the old rows, so the new rows never
             // start under a checked header.
             if (chkAll.IsChecked.Value) chkAll.IsChecked = false;
+            _audioInfoItems = null;
             if (_audioInfos == null || _audioInfos.Count == 0) return;
             audioItems = CreateList(_audioInfos);
             audioList.Content = audioItems;                        

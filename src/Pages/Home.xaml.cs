@@ -108,7 +108,8 @@ namespace RecordServer.Pages
         /// Runs after each edit. If the text does not parse as a number or is over 65535, the
         /// inserted characters are cut out at the change offset and all text is selected. For
         /// example, typing 9 after 6553 gives 65539, which is over the limit and reverts to 6553.
-        /// If the number is valid, it is checked against ports in use, which toggles the tip.
+        /// If the number is valid, it is checked against ports in use, which toggles the tip and
+        /// the start button.
         /// </summary>
         private void PortChange(object sender, TextChangedEventArgs e)
         {
@@ -140,12 +141,11 @@ namespace RecordServer.Pages
                     if (NetworkUtil.PortInUse(Convert.ToInt32(num)))
                     {
                         portTipLbl.Visibility = Visibility.Visible;
+                        onOffBtn.IsEnabled = false;
                     }
                     else
                     {
                         portTipLbl.Visibility = Visibility.Hidden;
-                        // The start button is enabled only here; the in-use branch leaves it as it
-                        // was.
                         onOffBtn.IsEnabled = true;
                     }
                 }
@@ -192,7 +192,8 @@ namespace RecordServer.Pages
                 // The items were added as plain strings, so the combo box text is the selected
                 // address itself.
                 string host = ipCBox.Text.Trim();
-                int port = int.Parse(portTBox.Text.Trim());
+                int port;
+                if (!int.TryParse(portTBox.Text.Trim(), out port)) return;
                 String instanceName = authNameLbl.Text.Trim();
                 string key = authPwdLbl.Password.Trim();
 

@@ -146,6 +146,7 @@ namespace RecordServer.Pages
             // Unchecking the select-all box fires UnCheckAll on the old rows. This runs before the
             // empty check, so a rebuild never starts with the header checked.
             if (chkAll.IsChecked.Value) chkAll.IsChecked = false;
+            _logItems = null;
             if (_logInfos == null || _logInfos.Count == 0) return;
             logItems = CreateList(_logInfos);
             logList.Content = logItems;

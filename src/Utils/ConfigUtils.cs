@@ -23,7 +23,10 @@ namespace RecordServer.Utils
             fileMap.ExeConfigFilename = "RecordServer.exe.config";
             var config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
 
-            config.AppSettings.Settings[key].Value = value;
+            if (config.AppSettings.Settings[key] == null)
+                config.AppSettings.Settings.Add(key, value);
+            else
+                config.AppSettings.Settings[key].Value = value;
             config.Save();
             ConfigurationManager.RefreshSection("appSettings");
         }

@@ -18,7 +18,9 @@ namespace RecordServer.Utils
         {
             NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(
                 NetworkAddressChanged);
+            mutex.WaitOne();
             GetNetInfo();
+            mutex.ReleaseMutex();
         }
         private static void NetworkAddressChanged(object sender, EventArgs e)
         {

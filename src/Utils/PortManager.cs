@@ -55,19 +55,19 @@ namespace RecordServer.Utils
             {
                 nextPort = Interlocked.Increment(ref port);
             }
-            RemarkLastPort(nextPort);
+            RemarkLastPort(nextPort + 1);
 
             return nextPort;
         }
         public static int GetNextAvailableEventPort()
         {
             int port = GetNextAvailablePort();
-            while ((port) % 2 != 0)
+            while ((port) % 2 != 0 || NetworkUtil.PortInUse(port))
             {
                 port++;
             }
 
-            RemarkLastPort(port);
+            RemarkLastPort(port + 1);
 
             return port;
         }
@@ -103,7 +103,7 @@ namespace RecordServer.Utils
         public void Write(string file)
         {
             var parentDir = Path.GetDirectoryName(file);
-            if (!Directory.Exists(file))
+            if (!string.IsNullOrEmpty(parentDir) && !Directory.Exists(parentDir))
             {
                 try
                 {

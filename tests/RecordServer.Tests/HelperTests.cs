@@ -69,22 +69,33 @@ namespace RecordServer.Tests
         }
 
         [Fact]
-        public void PortManagerSkipsAPortInUseAndRemembersAnEvenEventPort()
+        public void PortManagerHandsOutAFreeEvenEventPortOnceEach()
         {
-            // An odd port in use, so the event port is both past it and rounded up to even.
-            int busyPort = 20001;
+            // The last port is odd and free, and the even port after it is in use.
+            int busyPort = 20002;
             using (UdpClient busy = new UdpClient(new IPEndPoint(IPAddress.Loopback, busyPort)))
             {
                 TrackList trackList = new TrackList();
-                trackList.Add(new Track { LastPort = busyPort });
+                trackList.Add(new Track { LastPort = busyPort - 1 });
                 trackList.Write(Track.TRACK_FILE);
 
                 int port = PortManager.GetNextAvailableEventPort();
+                int next = PortManager.GetNextAvailableEventPort();
 
                 Assert.True(port > busyPort);
                 Assert.Equal(0, port % 2);
-                Assert.Equal(port, TrackList.Read(Track.TRACK_FILE)[0].LastPort);
+                Assert.True(next > port);
             }
+        }
+
+        [Fact]
+        public void SetAppConfigAddsAKeyTheFileLacks()
+        {
+            string key = "TEST_" + Guid.NewGuid().ToString("N");
+
+            ConfigUtils.SetAppConfig(key, "added");
+
+            Assert.Contains(key, File.ReadAllText("RecordServer.exe.config"));
         }
     }
 

@@ -73,7 +73,7 @@ namespace RecordServer.SocketServer.Basic {
                 }
                 else {
                     byte[] buf = new byte[e.Buffer.Count];
-                    Array.Copy(e.Buffer.Array, 0, buf, 0, e.Buffer.Count);
+                    Array.Copy(e.Buffer.Array, e.Buffer.Offset, buf, 0, e.Buffer.Count);
 
                     string str = Encoding.UTF8.GetString(buf);
                     var msg = new FRSMessage(str);
