@@ -10,7 +10,7 @@ namespace RecordServer.RTPServer
     {
         public virtual int Compare(RtpPacket x, RtpPacket y)
         {
-            return (ushort)x.SequenceNumber - (ushort)y.SequenceNumber;
+            return x.SequenceNumber - y.SequenceNumber;
         }
     }
 }
