@@ -192,7 +192,7 @@ namespace RecordServer.Pages
                 {
                     AudioInfoItem item = new AudioInfoItem(audioInfos[i]);
 
-                    item.idxTBox.Text = (i + 1).ToString() ?? "";
+                    item.idxTBox.Text = (i + 1).ToString();
                     item.Margin = margin;
 
                     _audioInfoItems.Add(item);

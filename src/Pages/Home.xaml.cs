@@ -67,13 +67,11 @@ namespace RecordServer.Pages
             // so they cannot differ from the running server.
             if (_parentWindow.IsRunning)
             {
-                portTBox.Text = _parentWindow.Port.ToString() ?? "";
+                portTBox.Text = _parentWindow.Port.ToString();
                 portTBox.IsEnabled = false;
                 ipCBox.IsEnabled = false;
                 for (int i = 0; i < ips.Count; i++)
                 {
-                    ComboBoxItem item = new ComboBoxItem();
-                    item.Content = ips[i];
                     ipCBox.Items.Add(ips[i]);
                     if (_parentWindow.Host == ips[i]) currentIPIdx = i;
                 }
@@ -88,13 +86,11 @@ namespace RecordServer.Pages
                 int port = 0;
                 if (_track != null && _track.Port != 0) port = _track.Port;
                 if (port == 0) port = PortManager.GetNextAvailablePort();
-                portTBox.Text = port.ToString() ?? "";
+                portTBox.Text = port.ToString();
                 portTBox.IsEnabled = true;
                 ipCBox.IsEnabled = true;
                 for (int i = 0; i < ips.Count; i++)
                 {
-                    ComboBoxItem item = new ComboBoxItem();
-                    item.Content = ips[i];
                     ipCBox.Items.Add(ips[i]);
                     if(_track != null && _track.LastIP == ips[i]) currentIPIdx = i;
                 }

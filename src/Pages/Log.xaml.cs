@@ -114,13 +114,12 @@ namespace RecordServer.Pages
                 Thickness margin = new Thickness(0, 3, 0, 0);
                 stack = new StackPanel();
                 _logItems = new List<LogItem>();
-                int idx = 0;
                 for (int i = 0; i < logs.Count; i++)
                 {
                     LogItem item = new LogItem(logs[i]);
                     item.UpdateLogEvent += UpdataLog;
 
-                    item.idxTBox.Text = (++idx).ToString() ?? "";
+                    item.idxTBox.Text = (i + 1).ToString();
                     item.Margin = margin;
 
                     _logItems.Add(item);
