@@ -47,7 +47,7 @@ namespace RecordServer.Pages
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {            
-            _trackList = TrackList.Read("Track.xml");
+            _trackList = TrackList.Read(Track.TRACK_FILE);
             // With no entries _track stays null, so no address is preselected from it and the port
             // comes from PortManager.
             if (_trackList != null && _trackList.Count > 0)
@@ -211,7 +211,7 @@ namespace RecordServer.Pages
                 }
                 _track.LastIP = host;
                 _track.Port = port;
-                _trackList.Write("Track.xml");
+                _trackList.Write(Track.TRACK_FILE);
             }
         }
 
