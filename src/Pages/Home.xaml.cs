@@ -190,10 +190,10 @@ namespace RecordServer.Pages
                 string host = ipCBox.Text.Trim();
                 int port;
                 if (!int.TryParse(portTBox.Text.Trim(), out port)) return;
-                String instanceName = authNameLbl.Text.Trim();
-                string key = authPwdLbl.Password.Trim();
+                String authName = authNameLbl.Text.Trim();
+                string authPwd = authPwdLbl.Password.Trim();
 
-                _parentWindow.StartServer(host, port, instanceName, key);
+                _parentWindow.StartServer(host, port, authName, authPwd);
                 LogInfoHandler.AddLog(LangUtils.GetDynamicString("MSG_SRV_START"));
 
                 onOffBtn.Content = LangUtils.GetDynamicString("HM_STOP");
