@@ -39,12 +39,12 @@ namespace RecordServer.Pages
 
         private void UnCheckAll(object sender, RoutedEventArgs e)
         {
-            CheckLogItmes(false);
+            CheckLogItems(false);
         }
 
         private void CheckAll(object sender, RoutedEventArgs e)
         {
-            CheckLogItmes(true);
+            CheckLogItems(true);
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace RecordServer.Pages
             }
         }
 
-        private void CheckLogItmes(bool isCheck)
+        private void CheckLogItems(bool isCheck)
         {
             if (_logItems != null && _logItems.Count > 0)
             {
@@ -103,7 +103,7 @@ namespace RecordServer.Pages
         
         /// <summary>
         /// Builds one LogItem per entry, numbered from 1 in list order; for example, three entries
-        /// show 1, 2 and 3. Each row's update event is hooked to UpdataLog. Returns null for an
+        /// show 1, 2 and 3. Each row's update event is hooked to UpdateLog. Returns null for an
         /// empty or null list.
         /// </summary>
         private StackPanel CreateList(List<LogInfo> logs)
@@ -117,7 +117,7 @@ namespace RecordServer.Pages
                 for (int i = 0; i < logs.Count; i++)
                 {
                     LogItem item = new LogItem(logs[i]);
-                    item.UpdateLogEvent += UpdataLog;
+                    item.UpdateLogEvent += UpdateLog;
 
                     item.idxTBox.Text = (i + 1).ToString();
                     item.Margin = margin;
@@ -134,7 +134,7 @@ namespace RecordServer.Pages
         /// Saves the entry a row reports as changed. The list is not reloaded, because the row
         /// already shows the new value.
         /// </summary>
-        private void UpdataLog(LogInfo log)
+        private void UpdateLog(LogInfo log)
         {
             LogInfoHandler.ModifyLog(log);
         }
