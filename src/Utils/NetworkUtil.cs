@@ -16,8 +16,7 @@ namespace RecordServer.Utils
         static Mutex mutex = new Mutex();
         public static void NetworkListenerInit()
         {
-            NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(
-                NetworkAddressChanged);
+            NetworkChange.NetworkAddressChanged += NetworkAddressChanged;
             mutex.WaitOne();
             GetNetInfo();
             mutex.ReleaseMutex();
@@ -47,9 +46,9 @@ namespace RecordServer.Utils
                 if (tcpi.Port == port)
                     return true;
             }
-            foreach (IPEndPoint tcpi in ipsUdp)
+            foreach (IPEndPoint udpi in ipsUdp)
             {
-                if (tcpi.Port == port)
+                if (udpi.Port == port)
                     return true;
             }
             return false;
@@ -106,7 +105,7 @@ namespace RecordServer.Utils
             mutex.WaitOne();
             Dictionary<string, string> netInfo = GetNetInfo();
             if (netInfo != null)
-                ipstr = netInfo["ip"].Clone().ToString();
+                ipstr = netInfo["ip"];
             mutex.ReleaseMutex();
 
             return ipstr;
@@ -122,9 +121,7 @@ namespace RecordServer.Utils
         #endregion
         public static List<string> GetAllIP()
         {
-            string output = "";
             var ip = new List<string>();
-            int index = 0;
             foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces()
                 .Where(ni => ni.OperationalStatus == OperationalStatus.Up))
             {
@@ -132,15 +129,11 @@ namespace RecordServer.Utils
                 var addresses = properties.UnicastAddresses;
                 if (addresses.Count > 0)
                 {
-                    output += "interface   " + index + "description:" +
-                            "\n\t " + adapter.Description + "\n ";
-                    index++;
-
                     //for each current address
                     foreach (var addr in addresses)
                     {
                         if (addr.Address.AddressFamily ==
-                                System.Net.Sockets.AddressFamily.InterNetwork)
+                                AddressFamily.InterNetwork)
                         {
                             ip.Add(addr.Address.ToString());
                         }
