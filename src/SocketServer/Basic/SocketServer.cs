@@ -14,7 +14,6 @@ namespace RecordServer.SocketServer.Basic {
     using System.Text;
     using System.Net.Sockets;
     using System.Net;
-    using Basic;
     using RecordServer.SocketServer;
     public class SocketServer<TMessage> : BaseHost where TMessage : class, IMessage {
         readonly int _maxMsgSize = 0;
@@ -30,7 +29,7 @@ namespace RecordServer.SocketServer.Basic {
             _maxConnections = maxConnections;
             _connMgr = connMgr;
             _listener = new SocketListener(new IPEndPoint(IPAddress.Parse(host), port), this);
-            _listener.Accepted += new Action<ISocketListener, IConnection>(OnAccepted);
+            _listener.Accepted += OnAccepted;
         }
 
         void OnAccepted(ISocketListener listener, IConnection connection) {
