@@ -88,7 +88,7 @@ namespace RecordServer.Pages
                 }
                 if (ids.Count > 0)
                 {
-                    if (UMessageBox.Show(Lang.LangUtils.GetDynamicString("STR_WARN"), Lang.LangUtils.GetDynamicString("MSG_TIP_DEL"), true, _parentWindow) == false) return;
+                    if (UMessageBox.Show(LangUtils.GetDynamicString("STR_WARN"), LangUtils.GetDynamicString("MSG_TIP_DEL"), true, _parentWindow) == false) return;
                     _audioHandler.DeleteAudioInfos(ids);
                     RefreshPage();
 
@@ -110,7 +110,7 @@ namespace RecordServer.Pages
         {
             if (_audioInfoItems != null && _audioInfoItems.Count > 0)
             {
-                if (UMessageBox.Show(Lang.LangUtils.GetDynamicString("STR_WARN"), Lang.LangUtils.GetDynamicString("MSG_TIP_CLEAR"), true, _parentWindow) == false) return;
+                if (UMessageBox.Show(LangUtils.GetDynamicString("STR_WARN"), LangUtils.GetDynamicString("MSG_TIP_CLEAR"), true, _parentWindow) == false) return;
                 _audioHandler.ClearAudioInfos();
                 RefreshPage();
 
