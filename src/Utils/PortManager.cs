@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using RecordServer;
 using System.Threading;
 
 namespace RecordServer.Utils
@@ -62,7 +61,7 @@ namespace RecordServer.Utils
         public static int GetNextAvailableEventPort()
         {
             int port = GetNextAvailablePort();
-            while ((port) % 2 != 0 || NetworkUtil.PortInUse(port))
+            while (port % 2 != 0 || NetworkUtil.PortInUse(port))
             {
                 port++;
             }
